@@ -44,10 +44,10 @@ namespace BririTia
             this.Content = stack;
         }
 
-        public void UpdateProgress(string status, bool indeterminate = true)
+        public void UpdateProgress(string status, bool isIndeterminate = true)
         {
             _textBlock.Text = status;
-            _progressBar.IsIndeterminate = indeterminate;
+            _progressBar.IsIndeterminate = isIndeterminate;
             this.Dispatcher.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.Background);
         }
     }
