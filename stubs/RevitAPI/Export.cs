@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Autodesk.Revit.DB
 {
-    public enum RenderNodeAction { Proceed, Skip }
+    public enum RenderNodeAction { Proceed }
 
     public class Color
     {
