@@ -79,11 +79,12 @@ namespace BririTia
                 var p1 = currentTransform.OfPoint(points[facet.V1]);
                 var p2 = currentTransform.OfPoint(points[facet.V2]);
                 var p3 = currentTransform.OfPoint(points[facet.V3]);
+                var n = (p2 - p1).CrossProduct(p3 - p1).Normalize(); // Normale de la facette
 
                 primitive.AddTriangle(
-                    new VertexPositionNormal((float)p1.X * 0.3048f, (float)p1.Z * 0.3048f, (float)(-p1.Y) * 0.3048f, 0, 1, 0),
-                    new VertexPositionNormal((float)p2.X * 0.3048f, (float)p2.Z * 0.3048f, (float)(-p2.Y) * 0.3048f, 0, 1, 0),
-                    new VertexPositionNormal((float)p3.X * 0.3048f, (float)p3.Z * 0.3048f, (float)(-p3.Y) * 0.3048f, 0, 1, 0)
+                    new VertexPositionNormal((float)p1.X * 0.3048f, (float)p1.Z * 0.3048f, (float)(-p1.Y) * 0.3048f, (float)n.X, (float)n.Z, (float)(-n.Y)),
+                    new VertexPositionNormal((float)p2.X * 0.3048f, (float)p2.Z * 0.3048f, (float)(-p2.Y) * 0.3048f, (float)n.X, (float)n.Z, (float)(-n.Y)),
+                    new VertexPositionNormal((float)p3.X * 0.3048f, (float)p3.Z * 0.3048f, (float)(-p3.Y) * 0.3048f, (float)n.X, (float)n.Z, (float)(-n.Y))
                 );
             }
         }

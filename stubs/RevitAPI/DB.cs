@@ -154,6 +154,16 @@ namespace Autodesk.Revit.DB
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
+
+        public static XYZ operator -(XYZ a, XYZ b) => new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+
+        public XYZ CrossProduct(XYZ v) => new XYZ(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
+
+        public XYZ Normalize()
+        {
+            double length = Math.Sqrt(X * X + Y * Y + Z * Z);
+            return length == 0 ? this : new XYZ(X / length, Y / length, Z / length);
+        }
     }
 
     public class Transform

@@ -52,6 +52,23 @@ namespace BririTia.Tests
         }
 
         [Fact]
+        public void Showroom_FacetteDeMur_NormaleHorizontale()
+        {
+            var context = new ZalletoGLTFExportContext(new Document(), _glbPath, _progress);
+
+            context.Start();
+            context.OnElementBegin(new ElementId(1));
+            context.OnPolymesh(new PolymeshTopology(
+                new[] { new XYZ(0, 0, 0), new XYZ(1, 0, 0), new XYZ(0, 0, 1) },
+                new[] { new PolymeshFacet(0, 1, 2) }));
+            context.OnElementEnd(new ElementId(1));
+            context.Finish();
+
+            var normals = ModelRoot.Load(_glbPath).LogicalMeshes.Single().Primitives.Single().GetVertexAccessor("NORMAL").AsVector3Array();
+            Assert.All(normals, n => Assert.Equal(new Vector3(0, 0, 1), n));
+        }
+
+        [Fact]
         public void Showroom_TousLes200Elements_LesMaillagesPassentDansLaScene()
         {
             var context = new ZalletoGLTFExportContext(new Document(), _glbPath, _progress);
