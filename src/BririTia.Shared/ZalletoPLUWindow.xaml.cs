@@ -29,7 +29,6 @@ namespace BririTia
                 var env = await CoreWebView2Environment.CreateAsync(null, userDataFolder, null);
                 await webViewPLU.EnsureCoreWebView2Async(env);
                 
-                // --- LA COMMUNICATION INVERSE EST ICI ---
                 webViewPLU.NavigationCompleted += WebViewPLU_NavigationCompleted;
                 
                 webViewPLU.CoreWebView2.Navigate("https://studio.example//analyse-plu2.html?env=revit&v=" + DateTime.Now.Ticks);
